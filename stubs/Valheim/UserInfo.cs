@@ -1,0 +1,8 @@
+// Stand-in for the game's UserInfo: who wrote a chat line, as it travels with the line.
+using Splatform;
+
+public class UserInfo
+{
+    public string Name;
+    public PlatformUserID UserId;
+}
