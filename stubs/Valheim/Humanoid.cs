@@ -14,5 +14,9 @@ public class Humanoid : Character
 
     public bool InAttack() => m_inAttack;
 
-    public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null) { }
+    public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null)
+    {
+        // Only the local player has a HUD.
+        if (this == Player.m_localPlayer) MessageHud.instance.ShowMessage(type, msg);
+    }
 }
