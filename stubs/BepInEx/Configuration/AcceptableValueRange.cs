@@ -5,20 +5,14 @@ namespace BepInEx.Configuration
 {
     public abstract class AcceptableValueBase
     {
-        protected AcceptableValueBase(Type valueType) => ValueType = valueType;
-
-        public Type ValueType { get; }
-
         public abstract object Clamp(object value);
-
-        public abstract bool IsValid(object value);
 
         public abstract string ToDescriptionString();
     }
 
     public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
     {
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+        public AcceptableValueRange(T minValue, T maxValue)
         {
             MinValue = minValue;
             MaxValue = maxValue;
@@ -30,8 +24,6 @@ namespace BepInEx.Configuration
 
         public override object Clamp(object value) =>
             MinValue.CompareTo(value) > 0 ? MinValue : MaxValue.CompareTo(value) < 0 ? MaxValue : value;
-
-        public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
 
         public override string ToDescriptionString() =>
             $"# Acceptable value range: From {TomlTypeConverter.ConvertToString(MinValue)} to {TomlTypeConverter.ConvertToString(MaxValue)}";
