@@ -55,16 +55,24 @@ namespace Belrilor.Tests
             Assert.Equal(10, cfg.StationStorageCapacityMultiplier.Value);
 
             var raised = 0;
+            var (oldColor, oldPin) = (cfg.DeathMessagesColor.Value, cfg.ItemFinderPinIcon.Value);
             cfg.DeathMessagesColor.SettingChanged += (_, _) => raised++;
-            cfg.DeathMessagesColor.Value = new Color(0.2f, 0.4f, 0.6f, 1f);
-            cfg.ItemFinderPinIcon.Value = Minimap.PinType.Icon2;
-            Assert.Equal(1, raised);
+            try
+            {
+                cfg.DeathMessagesColor.Value = new Color(0.2f, 0.4f, 0.6f, 1f);
+                cfg.ItemFinderPinIcon.Value = Minimap.PinType.Icon2;
+                Assert.Equal(1, raised);
 
-            var reread = new ConfigFile(_fixture.ConfigPath, false) { SaveOnConfigSet = false };
-            var color = reread.Bind("DeathMessages", "Color", Color.white, null).Value;
-            Assert.Equal((0.2f, 0.4f, 0.6f), ((float)Math.Round(color.r, 2), (float)Math.Round(color.g, 2),
-                (float)Math.Round(color.b, 2)));
-            Assert.Equal(Minimap.PinType.Icon2, reread.Bind("ItemFinder", "PinIcon", Minimap.PinType.Icon0, null).Value);
+                var reread = new ConfigFile(_fixture.ConfigPath, false) { SaveOnConfigSet = false };
+                var color = reread.Bind("DeathMessages", "Color", Color.white, null).Value;
+                Assert.Equal((0.2f, 0.4f, 0.6f), ((float)Math.Round(color.r, 2), (float)Math.Round(color.g, 2),
+                    (float)Math.Round(color.b, 2)));
+                Assert.Equal(Minimap.PinType.Icon2, reread.Bind("ItemFinder", "PinIcon", Minimap.PinType.Icon0, null).Value);
+            }
+            finally
+            {
+                (cfg.DeathMessagesColor.Value, cfg.ItemFinderPinIcon.Value) = (oldColor, oldPin);
+            }
         }
 
         [Fact]
