@@ -26,7 +26,7 @@ namespace Belrilor.Tests
 
             var patched = Harmony.GetAllPatchedMethods()
                 .Where(m => Harmony.GetPatchInfo(m).Owners.Contains(BelrilorPlugin.PluginGuid)).ToList();
-            Assert.Equal(52, patched.Count);
+            Assert.Equal(54, patched.Count);
             foreach (var type in typeof(BelrilorPlugin).Assembly.GetTypes())
             {
                 RuntimeHelpers.RunClassConstructor(type.TypeHandle);

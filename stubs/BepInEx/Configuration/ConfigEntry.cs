@@ -29,6 +29,10 @@ namespace BepInEx.Configuration
         public ConfigDescription Description { get; }
 
         public abstract object BoxedValue { get; set; }
+
+        public string GetSerializedValue() => TomlTypeConverter.ConvertToString(BoxedValue);
+
+        public void SetSerializedValue(string value) => BoxedValue = TomlTypeConverter.ConvertToValue(value, SettingType);
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
