@@ -1,4 +1,5 @@
-// Stand-in for the game's Character: a creature or player with a name, level, health, status effects and its last hit.
+// Stand-in for the game's Character: a creature or player with a name, level and taming (from its ZDO), health, status effects and its last hit.
+using System.Collections.Generic;
 using UnityEngine;
 
 public class Character : MonoBehaviour
@@ -9,20 +10,33 @@ public class Character : MonoBehaviour
     public bool m_tamed;
     public float m_health = 100f;
 
+    private static readonly List<Character> s_characters = new List<Character>();
+
     private HitData m_lastHit;
     private SEMan m_seman;
 
-    private void Awake() => m_seman = new SEMan(this);
+    private void Awake()
+    {
+        m_seman = new SEMan(this);
+        s_characters.Add(this);
+    }
+
+    private void OnDestroy() => s_characters.Remove(this);
+
+    public static List<Character> GetAllCharacters() => s_characters;
 
     private void Update() => m_seman.Update(Time.deltaTime);
 
-    public int GetLevel() => m_level;
+    // Level and taming live in the creature's ZDO, so they travel with it; the fields are the values without one.
+    public int GetLevel() => GetZDO()?.GetInt(ZDOVars.s_level, m_level) ?? m_level;
+
+    private ZDO GetZDO() => GetComponent<ZNetView>()?.GetZDO();
 
     public bool IsPlayer() => this is Player;
 
     public bool IsBoss() => m_boss;
 
-    public bool IsTamed() => m_tamed;
+    public bool IsTamed() => GetZDO()?.GetBool(ZDOVars.s_tamed, m_tamed) ?? m_tamed;
 
     public bool IsDead() => m_health <= 0f;
 
