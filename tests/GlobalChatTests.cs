@@ -15,7 +15,7 @@ namespace Belrilor.Tests
             while (peer.m_rpc.m_sent.TryDequeue(out ZPackage pkg))
             {
                 var routed = new ZPackage(pkg.GetArray());
-                routed.ReadString();
+                if (routed.ReadString() != "RoutedRPC") continue;
                 routed = routed.ReadPackage();
                 routed.ReadLong();
                 calls.Add($"{routed.ReadLong()}>" + routed.ReadString());

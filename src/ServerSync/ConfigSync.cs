@@ -20,7 +20,7 @@ internal class ConfigSync
     // By name: a plug-in that is loaded again replaces its earlier sync instead of sending twice.
     private static readonly Dictionary<string, ConfigSync> Syncs = new();
 
-    private static readonly ManualLogSource Log = new("ServerSync");
+    private static readonly ManualLogSource Log = Logger.CreateLogSource("ServerSync");
 
     public readonly string Name;
 

@@ -25,6 +25,9 @@ namespace BepInEx.Logging
         // Lets hosts and tests collect what was logged.
         public static event Action<string> LineLogged;
 
+        // BepInEx writes out only the sources made here.
+        public static ManualLogSource CreateLogSource(string sourceName) => new ManualLogSource(sourceName);
+
         internal static void Write(string line)
         {
             Console.Out.WriteLine(line);
