@@ -93,13 +93,14 @@ namespace Belrilor.Features.ItemFinder
             // The hashes become a HashSet here; reject anything insane instead of trusting the wire.
             const int MaxHashesPerSearch = 1000;
             HashSet<int> hashes = new();
-            // Hashes past the cap stay unread, so the origin and maxResults that follow are read
-            // from the wrong offset.
-            for (int i = 0; i < hashCount && i < MaxHashesPerSearch; i++)
+            // Every hash is read so the origin and maxResults that follow stay aligned; only the
+            // first MaxHashesPerSearch are kept.
+            for (int i = 0; i < hashCount; i++)
             {
+                int hash = pkg.ReadInt();
                 // Duplicate hashes collapse in the set; 3 copies of one hash count as one item to
                 // look for.
-                hashes.Add(pkg.ReadInt());
+                if (i < MaxHashesPerSearch) hashes.Add(hash);
             }
 
             Vector3 origin = pkg.ReadVector3();
