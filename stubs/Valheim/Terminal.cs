@@ -31,7 +31,12 @@ public class Terminal : MonoBehaviour
         UpdateChat();
     }
 
-    protected void AddString(PlatformUserID user, string text, Talker.Type type, bool timestamp) => AddString(text);
+    // A line someone wrote; the game also names the sender and colours the line by its type.
+    protected void AddString(PlatformUserID user, string text, Talker.Type type, bool timestamp)
+    {
+        m_chatBuffer.Add(text);
+        UpdateChat();
+    }
 
     private void UpdateChat()
     {

@@ -16,6 +16,8 @@ public class ZRoutedRpc
 
     public void Register<T>(string name, Action<long, T> f) => m_functions[name] = f;
 
+    public void Register<T, U, V, B>(string name, Action<long, T, U, V, B> f) => m_functions[name] = f;
+
     // Without a target the call goes to the server: this peer on the server, the one peer a client has otherwise.
     public void InvokeRoutedRPC(string methodName, params object[] parameters)
     {
