@@ -1,4 +1,4 @@
-// Stand-in for the game's InventoryGui: the inventory and crafting panel, with its recipe list and requirement rows.
+// Stand-in for the game's InventoryGui: the inventory and crafting panel, with its recipe list, requirement rows and repairs.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using TMPro;
@@ -34,7 +34,11 @@ public class InventoryGui : MonoBehaviour
 
     // Kept out of line, so its patches also run when CraftingStation.Interact, patched first, opens the panel.
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void Show() => m_visible = true;
+    public void Show()
+    {
+        m_visible = true;
+        if (Player.m_localPlayer) UpdateCraftingPanel(true);
+    }
 
     public void Hide() => m_visible = false;
 
@@ -93,7 +97,21 @@ public class InventoryGui : MonoBehaviour
         return true;
     }
 
-    private bool HaveRepairableItems() => false;
+    // The first worn item whose recipe is crafted or repaired at the player's current station.
+    private ItemDrop.ItemData FirstRepairable()
+    {
+        CraftingStation station = Player.m_localPlayer ? Player.m_localPlayer.GetCurrentCraftingStation() : null;
+        return station == null ? null : Player.m_localPlayer.GetInventory().GetAllItems().Find(i => i.m_durability < i.GetMaxDurability() &&
+            ObjectDB.instance.GetRecipe(i) is Recipe r && (r.m_craftingStation == station || r.m_repairStation == station));
+    }
 
-    private void RepairOneItem() { }
+    private bool HaveRepairableItems() => FirstRepairable() != null;
+
+    private void RepairOneItem()
+    {
+        ItemDrop.ItemData item = FirstRepairable();
+        if (item == null) return;
+        item.m_durability = item.GetMaxDurability();
+        Player.m_localPlayer.Message(MessageHud.MessageType.Center, "$msg_repaired");
+    }
 }
