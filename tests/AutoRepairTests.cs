@@ -1,104 +1,89 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Belrilor.Tests
 {
     [Collection("plugin")]
-    public sealed class AutoRepairTests
+    public sealed class AutoRepairTests : IDisposable
     {
-        // A workbench, a player carrying two worn items it repairs and one worn item only a forge repairs.
-        private static (GameObject world, Player player, CraftingStation bench, ItemDrop.ItemData[] items) World()
+        private readonly GameObject _world = new("world");
+        private readonly Player _player;
+        private readonly CraftingStation _bench;
+        private readonly ItemDrop.ItemData[] _items;
+
+        // A workbench, and a player carrying two worn items it repairs and one only a forge repairs; one object holds them all.
+        public AutoRepairTests()
         {
-            var world = new GameObject("world");
-            var bench = Make<CraftingStation>(world);
-            var forge = Make<CraftingStation>(world);
-            var db = Make<ObjectDB>(world);
-            Make<InventoryGui>(world);
-            Player.m_localPlayer = Make<Player>(world);
-            var items = new[] { bench, bench, forge }.Select((station, i) =>
+            _bench = _world.AddComponent<CraftingStation>();
+            var forge = _world.AddComponent<CraftingStation>();
+            var db = _world.AddComponent<ObjectDB>();
+            _world.AddComponent<InventoryGui>();
+            _player = Player.m_localPlayer = _world.AddComponent<Player>();
+            _items = new[] { _bench, _bench, forge }.Select(station =>
             {
-                var drop = Make<ItemDrop>(world);
-                drop.m_itemData.m_shared.m_name = "item" + i;
                 var recipe = ScriptableObject.CreateInstance<Recipe>();
-                (recipe.m_item, recipe.m_repairStation) = (drop, station);
+                (recipe.m_item = _world.AddComponent<ItemDrop>()).m_itemData.m_shared.m_name = "item" + db.m_recipes.Count;
+                recipe.m_repairStation = station;
                 db.m_recipes.Add(recipe);
-                var item = drop.m_itemData.Clone();
+                var item = recipe.m_item.m_itemData.Clone();
                 item.m_durability = 10f;
-                Player.m_localPlayer.GetInventory().AddItem(item);
+                _player.GetInventory().AddItem(item);
                 return item;
             }).ToArray();
-            return (world, Player.m_localPlayer, bench, items);
         }
 
-        private static T Make<T>(GameObject world) where T : Component
+        public void Dispose()
         {
-            var go = new GameObject(typeof(T).Name);
-            go.transform.SetParent(world.transform, false);
-            return go.AddComponent<T>();
+            BelrilorPlugin.Cfg.AutoRepairEnabled.Value = true;
+            BelrilorPlugin.Cfg.AutoRepairDelay.Value = 0.1f;
+            Object.Destroy(_world);
         }
 
-        private static int Worn(ItemDrop.ItemData[] items) => items.Count(i => i.m_durability < 100f);
+        private int Worn => _items.Count(i => i.m_durability < 100f);
 
         [Fact]
         public void OpeningAWorkbenchRepairsItsItemsOnePerDelay()
         {
-            var (world, player, bench, items) = World();
-            var cfg = BelrilorPlugin.Cfg;
-            cfg.AutoRepairDelay.Value = 0.1f;
-            try
-            {
-                bench.Interact(player, false, false);
-                Assert.Equal(2, Worn(items));
-                Time.RunFrame(0.1f);
-                Assert.Equal(1, Worn(items));
-                Time.RunFrame(0.1f);
-                Assert.Equal(10f, items[2].m_durability);
-                Assert.Equal("Repaired 2 items", MessageHud.instance.m_messages.Last());
-            }
-            finally
-            {
-                Object.Destroy(world);
-            }
+            BelrilorPlugin.Cfg.AutoRepairDelay.Value = 0.1f;
+            _bench.Interact(_player, false, false);
+            Assert.Equal(2, Worn);
+            Time.RunFrame(0.1f);
+            Assert.Equal(1, Worn);
+            Time.RunFrame(0.1f);
+            Assert.Equal(10f, _items[2].m_durability);
+            Assert.Equal("Repaired 2 items", MessageHud.instance.m_messages.Last());
         }
 
         [Fact]
         public void RepairsOnlyWhenItShouldAndStopsWhenThePanelCloses()
         {
-            var (world, player, bench, items) = World();
             var cfg = BelrilorPlugin.Cfg;
-            try
-            {
-                cfg.AutoRepairDelay.Value = 0f;
-                cfg.AutoRepairEnabled.Value = false;
-                // Each case below leaves the panel open at the bench, where a repair could run.
-                bench.Interact(player, false, false);
-                cfg.AutoRepairEnabled.Value = true;
-                bench.Interact(player, true, false);
-                bench.Interact(Make<Humanoid>(world), false, false);
-                bench.m_canRepair = false;
-                bench.Interact(player, false, false);
-                Assert.Equal(3, Worn(items));
+            cfg.AutoRepairDelay.Value = 0f;
+            cfg.AutoRepairEnabled.Value = false;
+            // Each case leaves the panel open at the bench, where a repair could run.
+            _bench.Interact(_player, false, false);
+            cfg.AutoRepairEnabled.Value = true;
+            _bench.Interact(_player, true, false);
+            _bench.Interact(_world.AddComponent<Humanoid>(), false, false);
+            _bench.m_canRepair = false;
+            _bench.Interact(_player, false, false);
+            Assert.Equal(3, Worn);
 
-                bench.m_canRepair = true;
-                bench.Interact(player, false, false);
-                Assert.Equal(1, Worn(items));
-                Assert.Equal("Repaired 2 items", MessageHud.instance.m_messages.Last());
+            _bench.m_canRepair = true;
+            _bench.Interact(_player, false, false);
+            Assert.Equal(1, Worn);
+            Assert.Equal("Repaired 2 items", MessageHud.instance.m_messages.Last());
 
-                items[0].m_durability = items[1].m_durability = 10f;
-                cfg.AutoRepairDelay.Value = 0.1f;
-                bench.Interact(player, false, false);
-                InventoryGui.instance.Hide();
-                Time.RunFrame(0.1f);
-                Time.RunFrame(0.1f);
-                Assert.Equal(2, Worn(items));
-            }
-            finally
-            {
-                cfg.AutoRepairEnabled.Value = true;
-                cfg.AutoRepairDelay.Value = 0.1f;
-                Object.Destroy(world);
-            }
+            _items[0].m_durability = _items[1].m_durability = 10f;
+            cfg.AutoRepairDelay.Value = 0.1f;
+            _bench.Interact(_player, false, false);
+            InventoryGui.instance.Hide();
+            Time.RunFrame(0.1f);
+            Time.RunFrame(0.1f);
+            Assert.Equal(2, Worn);
         }
     }
 }

@@ -20,15 +20,13 @@ namespace Belrilor.Tests
         private readonly ItemDrop _wood = new GameObject("Wood").AddComponent<ItemDrop>();
         private readonly TMP_Text _amount = new GameObject("res_amount").AddComponent<TextMeshProUGUI>();
 
+        // A row's amount text, and a player carrying 32 Wood.
         public NearbyChestCountsTests()
         {
             // Loaded before the feature first looks, since it looks only once.
-            if (!Chainloader.PluginInfos.ContainsKey("NearbyChests"))
-            {
-                var plugin = new GameObject("NearbyChests").AddComponent<NearbyChestsPlugin>();
-                Chainloader.PluginInfos["NearbyChests"] = new PluginInfo
-                    { Metadata = plugin.GetType().GetCustomAttribute<BepInPlugin>(), Instance = plugin };
-            }
+            var plugin = new GameObject("NearbyChests").AddComponent<NearbyChestsPlugin>();
+            Chainloader.PluginInfos["NearbyChests"] = new PluginInfo
+                { Metadata = plugin.GetType().GetCustomAttribute<BepInPlugin>(), Instance = plugin };
             _wood.m_itemData.m_shared.m_name = "Wood";
             _player.GetInventory().AddItem(new ItemDrop.ItemData { m_stack = 32, m_shared = _wood.m_itemData.m_shared });
             _amount.transform.SetParent(new GameObject("row").transform, false);
