@@ -118,7 +118,7 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public enum LineType { SingleLine }
 
         public class OnChangeEvent : UnityEvent<string> { }
 
@@ -142,8 +142,8 @@ namespace TMPro
         }
 
         public bool isFocused { get; private set; }
-        public Graphic placeholder { get; set; }
-        public RectTransform textViewport { get; set; }
+        public Graphic placeholder { get; }
+        public RectTransform textViewport { get; }
         public OnChangeEvent onValueChanged { get; set; } = new();
         public SubmitEvent onEndEdit { get; set; } = new();
         public SubmitEvent onSubmit { get; set; } = new();
@@ -173,9 +173,9 @@ namespace TMPro
 
     public class TMP_FontAsset : Object { }
 
-    public enum TextAlignmentOptions { TopLeft = 257, Left = 4097, Center = 4098 }
+    public enum TextAlignmentOptions { TopLeft = 257, Center = 4098 }
 
-    public enum TextOverflowModes { Overflow, Ellipsis }
+    public enum TextOverflowModes { Overflow }
 
     public enum TextWrappingModes { NoWrap, Normal }
 }

@@ -65,19 +65,17 @@ namespace UnityEngine
 
     public enum RenderTextureFormat { ARGB32 = 0 }
 
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
+    public enum RenderTextureReadWrite { sRGB = 2 }
 
     public static class SystemInfo
     {
-        // The host may pick another device, e.g. Null for a headless server.
-        public static Rendering.GraphicsDeviceType graphicsDeviceType { get; set; } = Rendering.GraphicsDeviceType.Vulkan;
+        public static Rendering.GraphicsDeviceType graphicsDeviceType { get; } = Rendering.GraphicsDeviceType.Vulkan;
     }
 
-    // The host may set another size.
     public static class Screen
     {
-        public static int width { get; set; } = 1920;
-        public static int height { get; set; } = 1080;
+        public static int width { get; } = 1920;
+        public static int height { get; } = 1080;
     }
 
     public sealed class Sprite : Object

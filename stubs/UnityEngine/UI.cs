@@ -26,7 +26,7 @@ namespace UnityEngine.UI
     {
         public class ButtonClickedEvent : UnityEvent { }
 
-        public ButtonClickedEvent onClick { get; set; } = new();
+        public ButtonClickedEvent onClick { get; } = new();
     }
 
     public class Scrollbar : Selectable

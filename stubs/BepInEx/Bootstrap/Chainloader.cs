@@ -29,7 +29,7 @@ namespace BepInEx.Bootstrap
                     try
                     {
                         var plugin = (BaseUnityPlugin)new GameObject(metadata.GUID).AddComponent(type);
-                        PluginInfos[metadata.GUID] = new PluginInfo { Metadata = metadata, Instance = plugin, Location = file };
+                        PluginInfos[metadata.GUID] = new PluginInfo { Metadata = metadata, Instance = plugin };
                     }
                     catch (Exception e)
                     {
