@@ -46,7 +46,7 @@ public class Chat : Terminal
 
     public static void GetChatMessageData(string text, bool filterText, out UserInfo userInfo, out string text2)
     {
-        userInfo = new UserInfo { Name = Player.m_localPlayer.GetPlayerName(), UserId = new PlatformUserID(ZNet.instance.GetUID().ToString()) };
+        userInfo = new UserInfo { UserId = new PlatformUserID(ZNet.instance.GetUID().ToString()) };
         text2 = text;
     }
 

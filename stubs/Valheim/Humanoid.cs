@@ -1,6 +1,4 @@
 // Stand-in for the game's Humanoid: a character with an inventory and an item in its right hand.
-using UnityEngine;
-
 public class Humanoid : Character
 {
     public Inventory m_inventory = new Inventory("Inventory", 8, 4);
@@ -14,7 +12,7 @@ public class Humanoid : Character
 
     public bool InAttack() => m_inAttack;
 
-    public void Message(MessageHud.MessageType type, string msg, int amount = 0, Sprite icon = null)
+    public void Message(MessageHud.MessageType type, string msg)
     {
         // Only the local player has a HUD.
         if (this == Player.m_localPlayer) MessageHud.instance.ShowMessage(type, msg);

@@ -93,7 +93,6 @@ public class ItemDrop : MonoBehaviour
         public enum ItemType
         {
             None,
-            Material,
             Consumable,
         }
 

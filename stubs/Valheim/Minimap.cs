@@ -7,19 +7,15 @@ public class Minimap : MonoBehaviour
     public enum PinType
     {
         Icon0,
-        Icon1,
         Icon2,
         Icon3,
-        Icon4,
     }
 
     public class PinData
     {
         public Vector3 m_pos;
         public PinType m_type;
-        public string m_name;
         public bool m_save;
-        public bool m_checked;
     }
 
     public static Minimap instance { get; private set; }
@@ -32,7 +28,7 @@ public class Minimap : MonoBehaviour
 
     public PinData AddPin(Vector3 pos, PinType type, string name, bool save, bool isChecked)
     {
-        var pin = new PinData { m_pos = pos, m_type = type, m_name = name, m_save = save, m_checked = isChecked };
+        var pin = new PinData { m_pos = pos, m_type = type, m_save = save };
         m_pins.Add(pin);
         return pin;
     }

@@ -6,7 +6,6 @@ public class Player : Humanoid
 {
     public class Food
     {
-        public ItemDrop.ItemData m_item;
         public float m_time;
     }
 

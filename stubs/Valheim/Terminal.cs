@@ -52,7 +52,6 @@ public class Terminal : MonoBehaviour
     public class ConsoleCommand
     {
         public readonly ConsoleEvent m_action;
-        public readonly ConsoleOptionsFetcher m_tabOptionsFetcher;
 
         // The game's commands register themselves when made.
         public ConsoleCommand(string command, string description, ConsoleEvent action, bool isCheat, bool isNetwork,
@@ -60,7 +59,6 @@ public class Terminal : MonoBehaviour
             bool alwaysRefreshTabOptions, bool onlyAdmin, bool hidden)
         {
             m_action = action;
-            m_tabOptionsFetcher = optionsFetcher;
             commands[command] = this;
         }
     }

@@ -3,6 +3,5 @@ using Splatform;
 
 public class UserInfo
 {
-    public string Name;
     public PlatformUserID UserId;
 }

@@ -12,9 +12,6 @@ public class ZDO
     private int m_prefab;
     private long m_owner;
     private readonly BinarySearchDictionary<int, int> m_ints = new BinarySearchDictionary<int, int>();
-    private readonly BinarySearchDictionary<int, float> m_floats = new BinarySearchDictionary<int, float>();
-    private readonly BinarySearchDictionary<int, long> m_longs = new BinarySearchDictionary<int, long>();
-    private readonly BinarySearchDictionary<int, Vector3> m_vec3 = new BinarySearchDictionary<int, Vector3>();
     private readonly BinarySearchDictionary<int, string> m_strings;
     private readonly BinarySearchDictionary<int, byte[]> m_byteArrays;
 
@@ -34,17 +31,11 @@ public class ZDO
     public void SetOwner(long uid) => m_owner = uid;
 
     public int GetInt(int hash, int defaultValue = 0) => Get(m_ints, hash, defaultValue);
-    public float GetFloat(int hash, float defaultValue = 0f) => Get(m_floats, hash, defaultValue);
-    public long GetLong(int hash, long defaultValue = 0L) => Get(m_longs, hash, defaultValue);
-    public Vector3 GetVec3(int hash, Vector3 defaultValue) => Get(m_vec3, hash, defaultValue);
     public string GetString(int hash, string defaultValue = "") => Get(m_strings, hash, defaultValue);
     public byte[] GetByteArray(int hash, byte[] defaultValue = null) => Get(m_byteArrays, hash, defaultValue);
     public bool GetBool(int hash, bool defaultValue = false) => GetInt(hash, defaultValue ? 1 : 0) != 0;
 
     public void Set(int hash, int value) => m_ints[hash] = value;
-    public void Set(int hash, float value) => m_floats[hash] = value;
-    public void Set(int hash, long value) => m_longs[hash] = value;
-    public void Set(int hash, Vector3 value) => m_vec3[hash] = value;
     public void Set(int hash, string value) => m_strings[hash] = value;
     public void Set(int hash, byte[] value) => m_byteArrays[hash] = value;
     public void Set(int hash, bool value) => Set(hash, value ? 1 : 0);
@@ -61,9 +52,6 @@ public class ZDO
         pkg.Write(m_rotation.w);
         pkg.Write(m_prefab);
         Write(pkg, m_ints, pkg.Write);
-        Write(pkg, m_floats, pkg.Write);
-        Write(pkg, m_longs, pkg.Write);
-        Write(pkg, m_vec3, pkg.Write);
         Write(pkg, m_strings, pkg.Write);
         Write(pkg, m_byteArrays, pkg.Write);
     }
@@ -74,9 +62,6 @@ public class ZDO
         m_rotation = new Quaternion(pkg.ReadSingle(), pkg.ReadSingle(), pkg.ReadSingle(), pkg.ReadSingle());
         m_prefab = pkg.ReadInt();
         Read(pkg, m_ints, pkg.ReadInt);
-        Read(pkg, m_floats, pkg.ReadSingle);
-        Read(pkg, m_longs, pkg.ReadLong);
-        Read(pkg, m_vec3, pkg.ReadVector3);
         Read(pkg, m_strings, pkg.ReadString);
         Read(pkg, m_byteArrays, pkg.ReadByteArray);
     }

@@ -12,8 +12,6 @@ public class ZRoutedRpc
 
     public ZRoutedRpc() => instance = this;
 
-    public void Register(string name, Action<long> f) => m_functions[name] = f;
-
     public void Register<T>(string name, Action<long, T> f) => m_functions[name] = f;
 
     public void Register<T, U, V, B>(string name, Action<long, T, U, V, B> f) => m_functions[name] = f;

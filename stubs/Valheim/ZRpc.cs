@@ -37,7 +37,7 @@ public class ZRpc
                 case ZPackage v: pkg.Write(v); break;
                 case string v: pkg.Write(v); break;
                 case Vector3 v: pkg.Write(v); break;
-                case UserInfo v: pkg.Write(v.Name); pkg.Write(v.UserId.Id); break;
+                case UserInfo v: pkg.Write(v.UserId.Id); break;
                 default: pkg.Write(Convert.ToInt32(p)); break;
             }
         }
@@ -55,7 +55,7 @@ public class ZRpc
             args[i] = t == typeof(ZPackage) ? pkg.ReadPackage()
                 : t == typeof(string) ? pkg.ReadString()
                 : t == typeof(Vector3) ? pkg.ReadVector3()
-                : t == typeof(UserInfo) ? new UserInfo { Name = pkg.ReadString(), UserId = new Splatform.PlatformUserID(pkg.ReadString()) }
+                : t == typeof(UserInfo) ? new UserInfo { UserId = new Splatform.PlatformUserID(pkg.ReadString()) }
                 : t.IsEnum ? Enum.ToObject(t, pkg.ReadInt()) : (object)pkg.ReadInt();
         }
         f.DynamicInvoke(args);
