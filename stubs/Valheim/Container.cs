@@ -17,7 +17,7 @@ public class Container : MonoBehaviour
     public Inventory GetInventory() => m_inventory;
 
     // Older saves hold the inventory as a Base64 string, newer ones as a byte array.
-    public void Save(bool asString = false)
+    public void Save(bool asString)
     {
         var pkg = new ZPackage();
         m_inventory.Save(pkg);

@@ -30,10 +30,10 @@ public class ZDO
     public long GetOwner() => m_owner;
     public void SetOwner(long uid) => m_owner = uid;
 
-    public int GetInt(int hash, int defaultValue = 0) => Get(m_ints, hash, defaultValue);
+    public int GetInt(int hash, int defaultValue) => Get(m_ints, hash, defaultValue);
     public string GetString(int hash, string defaultValue = "") => Get(m_strings, hash, defaultValue);
-    public byte[] GetByteArray(int hash, byte[] defaultValue = null) => Get(m_byteArrays, hash, defaultValue);
-    public bool GetBool(int hash, bool defaultValue = false) => GetInt(hash, defaultValue ? 1 : 0) != 0;
+    public byte[] GetByteArray(int hash, byte[] defaultValue) => Get(m_byteArrays, hash, defaultValue);
+    public bool GetBool(int hash, bool defaultValue) => GetInt(hash, defaultValue ? 1 : 0) != 0;
 
     public void Set(int hash, int value) => m_ints[hash] = value;
     public void Set(int hash, string value) => m_strings[hash] = value;

@@ -12,7 +12,7 @@ public class ZInput
 
     public static bool GetKey(KeyCode key, bool logWarning = true) => TryGetKeyStateLowLevel(key, false);
 
-    public static bool GetKeyDown(KeyCode key, bool logWarning = true) => TryGetKeyStateLowLevel(key, true);
+    public static bool GetKeyDown(KeyCode key, bool logWarning) => TryGetKeyStateLowLevel(key, true);
 
     public static bool GetButton(string name) => TryGetButtonState(name, false);
 
