@@ -75,17 +75,31 @@ namespace Belrilor.Tests
                 var (server, client) = Join(true);
                 Assert.Equal((5f, 2f), (BelrilorPlugin.Cfg.FasterCropsSpeedMultiplier.Value, crops.LocalBaseValue));
                 Assert.Equal(2f, new GameObject("crop").AddComponent<Plant>().GetGrowTime());
+
+                // The client's own edit is kept for later, an unsynced one holds at once, and its package is no order to the server.
+                crops.BaseConfig.BoxedValue = 3f;
+                BelrilorPlugin.Cfg.ItemFinderMaxResults.Value = 20;
+                var pkg = new ZPackage();
+                pkg.Write(true);
+                pkg.Write(1);
+                pkg.Write("FasterCrops");
+                pkg.Write("SpeedMultiplier");
+                pkg.Write("9");
+                client.m_rpc.Invoke(BelrilorPlugin.PluginGuid + " ConfigSync", pkg);
                 Play(true);
+                Pass(client, server);
+                Assert.Equal((5f, 3f, 20), (BelrilorPlugin.Cfg.FasterCropsSpeedMultiplier.Value, crops.LocalBaseValue, BelrilorPlugin.Cfg.ItemFinderMaxResults.Value));
+
                 BelrilorPlugin.Cfg.FasterCropsSpeedMultiplier.Value = 6f;
                 Play(false);
-                crops.BaseConfig.BoxedValue = 5f; // the entry is shared: the client still shows 5 until the change arrives
                 Pass(server, client);
-                Assert.Equal(6f, BelrilorPlugin.Cfg.FasterCropsSpeedMultiplier.Value);
+                Assert.Equal((6f, 3f), (BelrilorPlugin.Cfg.FasterCropsSpeedMultiplier.Value, crops.LocalBaseValue));
                 ZNet.instance.Disconnect(client);
-                Assert.Equal((2f, null), (BelrilorPlugin.Cfg.FasterCropsSpeedMultiplier.Value, crops.LocalBaseValue));
+                Assert.Equal((3f, null), (BelrilorPlugin.Cfg.FasterCropsSpeedMultiplier.Value, crops.LocalBaseValue));
 
                 Join(false);
-                Assert.Equal((2f, null), (BelrilorPlugin.Cfg.FasterCropsSpeedMultiplier.Value, crops.LocalBaseValue));
+                crops.BaseConfig.BoxedValue = 3f;
+                Assert.Equal((3f, null), (BelrilorPlugin.Cfg.FasterCropsSpeedMultiplier.Value, crops.LocalBaseValue));
             }
             finally
             {

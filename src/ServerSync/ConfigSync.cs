@@ -66,6 +66,13 @@ internal class ConfigSync
             {
                 SendConfig(ZNet.instance.GetPeers(), new[] { syncedEntry });
             }
+            // On a client, an edit other than the server's own push waits, as AssignLocalValue says, while
+            // the server's value is in force.
+            else if (syncedEntry.LocalBaseValue != null && configEntry.GetSerializedValue() != _serverValues[syncedEntry])
+            {
+                syncedEntry.LocalBaseValue = configEntry.Value;
+                configEntry.SetSerializedValue(_serverValues[syncedEntry]);
+            }
         };
         return syncedEntry;
     }
@@ -174,7 +181,11 @@ internal class ConfigSync
             foreach (ConfigSync sync in Syncs.Values)
             {
                 peer.m_rpc.Register<string>(sync.VersionRpc, (rpc, version) => sync._peerVersions[rpc] = version);
-                peer.m_rpc.Register<ZPackage>(sync.ConfigRpc, (_, pkg) => sync.ReceiveConfig(pkg));
+                // Only a client takes the values; a server keeps its own.
+                if (!ZNet.instance.IsServer())
+                {
+                    peer.m_rpc.Register<ZPackage>(sync.ConfigRpc, (_, pkg) => sync.ReceiveConfig(pkg));
+                }
                 peer.m_rpc.Invoke(sync.VersionRpc, sync.CurrentVersion);
             }
         }
