@@ -19,10 +19,16 @@ namespace Belrilor.Tests
             var go = new GameObject("db");
             go.SetActive(false);
             var db = go.AddComponent<ObjectDB>();
-            ItemDrop Item(string name, int stack, float food = 0f)
+            // Items and pieces are prefabs asleep under the inactive holder, as the game keeps them.
+            GameObject Prefab(string name)
             {
                 var prefab = new GameObject(name);
                 prefab.transform.SetParent(holder.transform, false);
+                return prefab;
+            }
+            ItemDrop Item(string name, int stack, float food = 0f)
+            {
+                GameObject prefab = Prefab(name);
                 db.m_items.Add(prefab);
                 var item = prefab.AddComponent<ItemDrop>();
                 item.m_itemData.m_shared = new() { m_maxStackSize = stack, m_food = food, m_itemType = ItemDrop.ItemData.ItemType.Consumable };
@@ -31,9 +37,9 @@ namespace Belrilor.Tests
             Item("Wood", 50);
             Item("SwordIron", 1);
             Item("TrophyDeer", 20);
-            var cook = new GameObject("piece_cookingstation").AddComponent<CookingStation>();
+            var cook = Prefab("piece_cookingstation").AddComponent<CookingStation>();
             cook.m_conversion.Add(new CookingStation.ItemConversion { m_from = Item("RawMeat", 20), m_to = Item("CookedMeat", 20, 30f) });
-            var mill = new GameObject("windmill").AddComponent<Smelter>();
+            var mill = Prefab("windmill").AddComponent<Smelter>();
             ItemDrop flour = Item("BarleyFlour", 20);
             mill.m_conversion.Add(new Smelter.ItemConversion { m_from = Item("Barley", 50), m_to = flour });
             var bread = ScriptableObject.CreateInstance<Recipe>();

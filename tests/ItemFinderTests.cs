@@ -35,8 +35,8 @@ namespace Belrilor.Tests
 
             Assert.Equal(Found + Near + Far, Run("finditem Wood"));
             var icon = cfg.ItemFinderPinIcon.Value;
-            Assert.Equal(new[] { (new Vector3(10, 0, 0), icon, false), (FarPos, icon, false) },
-                Minimap.instance.m_pins.Select(p => (p.m_pos, p.m_type, p.m_save)));
+            Assert.Equal(new[] { (new Vector3(10, 0, 0), "Wood x5", icon, false), (FarPos, "Wood x3", icon, false) },
+                Minimap.instance.m_pins.Select(p => (p.m_pos, p.m_name, p.m_type, p.m_save)));
             float pulse = 0.6f + 0.4f * Mathf.Sin(Time.realtimeSinceStartup * 5f);
             Assert.Equal(cfg.ItemFinderHighlightColor.Value * pulse, Glow());
             for (float t = 0; t <= cfg.ItemFinderHighlightDuration.Value; t++) Time.RunFrame(1f);

@@ -31,7 +31,9 @@ namespace Belrilor.Tests
                 Player.m_localPlayer.AddKnownRecipe(recipe);
             }
             _hud = Child("hud").AddComponent<Hud>();
-            Child("search", _hud.gameObject).AddComponent<TMP_InputField>();
+            var field = Child("search", _hud.gameObject).AddComponent<TMP_InputField>();
+            field.placeholder = Child("placeholder", field.gameObject).AddComponent<TextMeshProUGUI>();
+            field.textViewport = (RectTransform)Child("viewport", field.gameObject).transform;
             _hud.m_buildUi = _hud.gameObject.AddComponent<BuildUi>();
             _gui = Child("gui").AddComponent<InventoryGui>();
             _gui.m_tabCraft = Child("craft", _gui.gameObject).AddComponent<Button>();
@@ -69,6 +71,9 @@ namespace Belrilor.Tests
             ((RectTransform)box.transform).GetWorldCorners(b);
             ((RectTransform)_gui.m_tabUpgrade.transform).GetWorldCorners(t);
             Assert.Equal((t[2].x + 8f, t[2].y + t[3].y), (b[1].x, b[1].y + b[0].y));
+            // The clone's own placeholder and viewport: a hint, and text kept clear of the cross.
+            float height = ((RectTransform)box.transform).sizeDelta.y;
+            Assert.Equal(("Search...", -(height + 2f)), (((TMP_Text)box.placeholder).text, box.textViewport.offsetMax.x));
 
             box.text = "iron sw";
             Assert.Equal(new[] { "Iron sword" }, Rows());

@@ -90,9 +90,9 @@ namespace Belrilor.Features.ItemLink
             {
                 var version = (Version.Item)pkg.ReadInt();
                 int count = pkg.ReadInt();
-                // An empty or oversized count drops the whole message, as malformed, before anything
-                // is read for it.
-                if (count <= 0 || count > MaxLinksPerMessage) throw new System.IO.InvalidDataException($"{count} links");
+                // An empty or oversized count drops the whole message before anything is read for
+                // it.
+                if (count <= 0 || count > MaxLinksPerMessage) return;
 
                 var links = new List<(string label, ItemDrop.ItemData item)>(count);
                 for (int i = 0; i < count; i++)

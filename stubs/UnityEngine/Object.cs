@@ -250,10 +250,11 @@ namespace UnityEngine
 
         void Collect<T>(List<T> found, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) return;
+            // The object asked is always searched; only inactive children are left out.
             foreach (Component c in m_components)
                 if (c is T t) found.Add(t);
-            foreach (Transform child in transform.m_children) child.gameObject.Collect(found, includeInactive);
+            foreach (Transform child in transform.m_children)
+                if (includeInactive || child.gameObject.activeInHierarchy) child.gameObject.Collect(found, includeInactive);
         }
 
         public T GetComponentInParent<T>()

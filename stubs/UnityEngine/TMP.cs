@@ -142,8 +142,8 @@ namespace TMPro
         }
 
         public bool isFocused { get; private set; }
-        public Graphic placeholder { get; }
-        public RectTransform textViewport { get; }
+        public Graphic placeholder { get; set; }
+        public RectTransform textViewport { get; set; }
         public OnChangeEvent onValueChanged { get; set; } = new();
         public SubmitEvent onEndEdit { get; set; } = new();
         public SubmitEvent onSubmit { get; set; } = new();

@@ -14,6 +14,7 @@ public class Minimap : MonoBehaviour
     public class PinData
     {
         public Vector3 m_pos;
+        public string m_name;
         public PinType m_type;
         public bool m_save;
     }
@@ -28,7 +29,7 @@ public class Minimap : MonoBehaviour
 
     public PinData AddPin(Vector3 pos, PinType type, string name, bool save, bool isChecked)
     {
-        var pin = new PinData { m_pos = pos, m_type = type, m_save = save };
+        var pin = new PinData { m_pos = pos, m_name = name, m_type = type, m_save = save };
         m_pins.Add(pin);
         return pin;
     }
