@@ -66,11 +66,11 @@ internal class ConfigSync
             {
                 SendConfig(ZNet.instance.GetPeers(), new[] { syncedEntry });
             }
-            // On a client, an edit other than the server's own push waits, as AssignLocalValue says, while
+            // On a client, an edit other than the server's own push is stored by AssignLocalValue while
             // the server's value is in force.
             else if (syncedEntry.LocalBaseValue != null && configEntry.GetSerializedValue() != _serverValues[syncedEntry])
             {
-                syncedEntry.LocalBaseValue = configEntry.Value;
+                syncedEntry.AssignLocalValue(configEntry.Value);
                 configEntry.SetSerializedValue(_serverValues[syncedEntry]);
             }
         };
