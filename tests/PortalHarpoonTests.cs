@@ -131,6 +131,14 @@ namespace Belrilor.Tests
             Assert.Equal("Nowhere to release the creature there", Shown);
 
             GameCamera.instance.transform.rotation = Look(-1f);
+            string data = item.m_customData["belrilor.portalharpoon.zdo"];
+            item.m_customData["belrilor.portalharpoon.zdo"] = "AAAA";
+            Block(player);
+            Assert.Contains(PluginFixture.Log, l => l.StartsWith("[Error:belrilor] PortalHarpoon: could not restore stored creature"));
+            // The ZDO made for the spawn that failed is gone; the next one follows it.
+            ZDOID next = ZDOMan.instance.CreateNewZDO(Vector3.zero, 0).m_uid;
+            Assert.Null(ZDOMan.instance.GetZDO(next with { ID = next.ID - 1 }));
+            item.m_customData["belrilor.portalharpoon.zdo"] = data;
             Scene();
             Block(player);
             Assert.Contains("[Warning:belrilor] PortalHarpoon: stored creature prefab 'Wolf' does not exist", PluginFixture.Log);

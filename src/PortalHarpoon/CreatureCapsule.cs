@@ -98,17 +98,18 @@ namespace Belrilor.Features.PortalHarpoon
 
             // The same ZDO carries stars, taming, name, stamina and everything else. A new ZDOID
             // in the current sector makes the spawn a normal world object.
-            ZDO zdo;
+            ZDO zdo = null;
             GameObject instance;
             try
             {
                 // A failed deserialize returns before the harpoon is cleared, keeping the stored
-                // creature.
+                // creature; the new ZDO is destroyed, or it would spawn as a default creature.
                 zdo = ZDOMan.instance.CreateNewZDO(position, prefabName.GetStableHashCode());
                 zdo.Deserialize(new ZPackage(item.m_customData[KeyData]));
             }
             catch (System.Exception e)
             {
+                if (zdo != null) ZDOMan.instance.DestroyZDO(zdo);
                 BelrilorPlugin.Log.LogError($"PortalHarpoon: could not restore stored creature: {e}");
                 return null;
             }
