@@ -22,14 +22,14 @@ namespace Belrilor.Features
             // choice.
             Chat.CheckPermissionsAndSendChatMessageRPCsAsync(delegate(long user, bool filterText)
             {
-                Chat.GetChatMessageData(text, filterText, out UserInfo userInfo, out string text2);
+                Chat.GetChatMessageData(text, filterText, out UserInfo userInfo, out string messageText);
                 // The head point still travels with the message, as vanilla's chat RPC carries it.
                 ZRoutedRpc.instance.InvokeRoutedRPC(user, "ChatMessage", new object[]
                 {
                     Player.m_localPlayer.GetHeadPoint(),
                     Talker.Type.Normal,
                     userInfo,
-                    text2
+                    messageText
                 });
             });
             // Skips vanilla's local send so the message is not delivered twice.

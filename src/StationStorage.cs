@@ -190,11 +190,11 @@ internal static class StationStorage
         if (!BelrilorPlugin.Cfg.StationStorageEnabled.Value || ZInput.GamepadActive || Localization.instance == null)
             return;
 
-        string action2 = Localization.instance.Localize(action);
-        string hint = Localization.instance.Localize($"[<b><color=yellow>$button_lshift</color> + <color=yellow>$KEY_Use</color></b>] {action2} (x{ShiftAddAmount})");
+        string localizedAction = Localization.instance.Localize(action);
+        string hint = Localization.instance.Localize($"[<b><color=yellow>$button_lshift</color> + <color=yellow>$KEY_Use</color></b>] {localizedAction} (x{ShiftAddAmount})");
 
         // The hint goes under the line naming the action, or at the end when that line is absent.
-        int at = string.IsNullOrEmpty(action2) ? -1 : text.IndexOf(action2, StringComparison.Ordinal);
+        int at = string.IsNullOrEmpty(localizedAction) ? -1 : text.IndexOf(localizedAction, StringComparison.Ordinal);
         if (at < 0)
         {
             text += "\n" + hint;

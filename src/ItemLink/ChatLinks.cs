@@ -115,9 +115,9 @@ namespace Belrilor.Features.ItemLink
         /// </summary>
         static bool SentBy(string line, long sender)
         {
-            foreach ((string before, long name) in s_recentLines)
+            foreach ((string recentLine, long lineSender) in s_recentLines)
             {
-                if (ReferenceEquals(before, line)) return name == sender;
+                if (ReferenceEquals(recentLine, line)) return lineSender == sender;
             }
             return false;
         }
@@ -277,7 +277,7 @@ namespace Belrilor.Features.ItemLink
         static readonly Dictionary<int, ItemDrop.ItemData> s_links = new Dictionary<int, ItemDrop.ItemData>();
         static readonly Queue<int> s_linkOrder = new Queue<int>();
         static readonly Dictionary<PlatformUserID, long> s_senders = new Dictionary<PlatformUserID, long>();
-        static readonly List<(string before, long sender)> s_recentLines = new List<(string, long)>();
+        static readonly List<(string line, long sender)> s_recentLines = new List<(string, long)>();
         static int s_nextId;
 
         static GameObject s_tooltip;
