@@ -128,10 +128,9 @@ namespace Belrilor.Features
                 if (code[i + 1].opcode != OpCodes.Ldc_R4)
                     continue;
 
-                object operand = code[i + 1].operand;
                 // Only the literal 2 is replaced, so other float constants right after a cook time
                 // load are left alone.
-                if (!(operand is float) || (float)operand != 2f)
+                if (!(code[i + 1].operand is float factor) || factor != 2f)
                     continue;
                 if (code[i + 2].opcode != OpCodes.Mul)
                     continue;

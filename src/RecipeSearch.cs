@@ -323,9 +323,8 @@ internal static class RecipeSearch
         return space.InverseTransformPoint(buffer[corner]);
     }
 
-    private static void CreateClearButton(InventoryGui gui, RectTransform field, float height)
+    private static void CreateClearButton(InventoryGui gui, RectTransform field, float size)
     {
-        float size = height;
         GameObject root = new("ClearButton", typeof(RectTransform), typeof(Image), typeof(Button));
         RectTransform rect = (RectTransform)root.transform;
         rect.SetParent(field, false);

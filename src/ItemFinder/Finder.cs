@@ -44,7 +44,7 @@ namespace Belrilor.Features.ItemFinder
             // query never floods the console.
             if (!exact && items.Count > 30)
             {
-                ctx.AddString($"ItemFinder: '{query}' matches {items.Count} items - be more specific. First {30}: " +
+                ctx.AddString($"ItemFinder: '{query}' matches {items.Count} items - be more specific. First 30: " +
                               string.Join(", ", items.Take(30).Select(i => i.PrefabName)));
                 return;
             }

@@ -37,7 +37,6 @@ namespace Belrilor.Features.ItemFinder
                 if (go == null) continue;
                 var drop = go.GetComponent<ItemDrop>();
                 if (drop == null || drop.m_itemData == null || drop.m_itemData.m_shared == null) continue;
-                // Items without icons are skipped.
                 var icons = drop.m_itemData.m_shared.m_icons;
                 // Items with no icon are left out of search and completion.
                 if (icons == null || icons.Length == 0) continue;
@@ -78,7 +77,7 @@ namespace Belrilor.Features.ItemFinder
             return items
                 .Where(i => i.PrefabName.IndexOf(q, cmp) >= 0
                          || i.LocalizedName.IndexOf(q, cmp) >= 0
-                         || !(i.SharedName.IndexOf(qNoDollar, cmp) < 0))
+                         || i.SharedName.IndexOf(qNoDollar, cmp) >= 0)
                 .OrderBy(i => i.PrefabName, System.StringComparer.OrdinalIgnoreCase)
                 .ToList();
         }
